@@ -1,0 +1,23 @@
+using Autofac;
+using System.Reflection;
+
+namespace SyvoVio.Schema.Excel
+{
+    public class AutofacExcelSchemaModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            Assembly web = Assembly.GetExecutingAssembly();
+            // Registered explicitly as itself so it resolves by concrete type; the scan below adds
+            // its interfaces, and PreserveExistingDefaults keeps earlier registrations as the
+            // default.
+            builder.RegisterType<ExcelSchemaService>().AsSelf().SingleInstance();
+            builder
+                .RegisterAssemblyTypes(web)
+                .Where(t => t.Name.EndsWith("Service"))
+                .AsImplementedInterfaces()
+                .PreserveExistingDefaults()
+                .SingleInstance();
+        }
+    }
+}
