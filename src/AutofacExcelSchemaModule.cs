@@ -3,7 +3,7 @@ using System.Reflection;
 
 namespace SyvoVio.Schema.Excel
 {
-    public class AutofacExcelSchemaModule : Module
+    public class AutofacExcelSchemaModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {
