@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Text;
 using SyvoVio.Commons.config;
 using SyvoVio.Commons.util;
 
@@ -21,6 +22,12 @@ namespace SyvoVio.Schema.Excel
         ExcelSchemaFileWatcher _autoWatch;
 
         public event FileSystemEventHandler ExcelChangedEvent;
+
+        // ExcelDataReader需要代码页1252，.NET默认不带
+        static ExcelSchemaService()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
 
         public ExcelSchemaService(SysConfig sysConfig)
         {
