@@ -59,8 +59,8 @@ namespace SyvoVio.Schema.Excel
                 watcher.Path = Path.GetDirectoryName(file);
                 watcher.Filter = Path.GetFileName(file);
 
-                watcher.NotifyFilter = (NotifyFilters.LastAccess
-                    | NotifyFilters.LastWrite
+                // LastAccess is left out: reading the file (OnFileChanged does) would raise it again.
+                watcher.NotifyFilter = (NotifyFilters.LastWrite
                     | NotifyFilters.FileName
                     | NotifyFilters.DirectoryName);
 
