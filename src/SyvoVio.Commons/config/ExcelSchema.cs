@@ -40,7 +40,7 @@ namespace SyvoVio.Commons.config
         /// </summary>
         public string getSaleUnitName(string saleUnit)
         {
-            if (saleUnits != null && saleUnit != null && saleUnits.TryGetValue(saleUnit, out string name))
+            if (saleUnits != null && saleUnits.TryGetValue(saleUnit, out string name))
             {
                 return name;
             }
