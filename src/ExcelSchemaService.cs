@@ -94,7 +94,7 @@ namespace SyvoVio.Schema.Excel
         private IExcelDataReader getDataReader(FileStream streamData)
         {
             //获取数据流
-            string FileName = streamData.Name.Substring(streamData.Name.LastIndexOf(".") + 1);
+            string FileName = streamData.Name.Substring(streamData.Name.LastIndexOf(".") + 1).ToLower();
             if (FileName.Equals("xlsx"))
             {
                 return ExcelReaderFactory.CreateOpenXmlReader(streamData);
@@ -107,7 +107,7 @@ namespace SyvoVio.Schema.Excel
             {
                 return ExcelReaderFactory.CreateCsvReader(streamData);
             }
-            return null;
+            throw new Exception("不支持的文件类型: " + FileName);
         }
 
         /// <summary>

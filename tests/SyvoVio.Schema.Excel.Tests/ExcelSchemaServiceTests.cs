@@ -66,11 +66,16 @@ namespace SyvoVio.Schema.Excel.Tests
         }
 
         [Fact]
-        public void GetProductsWithoutAFileThrows()
+        public void GetProductsWithoutAFileOrOfAnUnknownTypeThrows()
         {
             ExcelSchemaService service = new ExcelSchemaService(Config());
             Exception e = Assert.Throws<Exception>(() => service.GetProducts(new ImportContext { FilePath = "" }));
             Assert.Equal("文件不能为空", e.Message);
+
+            string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "products.txt");
+            File.WriteAllText(file, "1001");
+            e = Assert.Throws<Exception>(() => service.GetProducts(new ImportContext { FilePath = file }));
+            Assert.Equal("不支持的文件类型: txt", e.Message);
         }
 
         [Fact]
