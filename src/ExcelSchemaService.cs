@@ -139,8 +139,8 @@ namespace SyvoVio.Schema.Excel
             if (!string.IsNullOrEmpty(schema.sellPriceCol))
             {
                 // The rate scales the cell's price, e.g. price "12.5" with rate "0.01" gives
-                // "0.125"; an empty or non-numeric price cell then throws.
-                if (!string.IsNullOrEmpty(schema.sellPriceRate))
+                // "0.125"; an empty price cell is passed through, a non-numeric one throws.
+                if (!string.IsNullOrEmpty(schema.sellPriceRate) && !string.IsNullOrEmpty(row[Convert.ToInt32(schema.sellPriceCol)].ToString()))
                 {
                     string price = row[Convert.ToInt32(schema.sellPriceCol)].ToString();
                     string rate = schema.sellPriceRate;
@@ -148,7 +148,7 @@ namespace SyvoVio.Schema.Excel
                 }
                 else
                 {
-                    // Without a rate the cell text is passed through unchecked.
+                    // Without a rate or a price the cell text is passed through unchecked.
                     storeProduct.sellPrice = row[Convert.ToInt32(schema.sellPriceCol)].ToString();
                 }
             }

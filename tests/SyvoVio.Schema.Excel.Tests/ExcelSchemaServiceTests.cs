@@ -66,6 +66,17 @@ namespace SyvoVio.Schema.Excel.Tests
         }
 
         [Fact]
+        public void GetProductsTakesUpperCaseExtensionsAndBlankRows()
+        {
+            string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "PRODUCTS.CSV");
+            File.WriteAllText(file, "code,name,bar,price,unit,a,b,c\n1001,x,690,12.5,1,a,b,c\n,,,,,,,\n");
+            List<StoreProductDTO> products = new ExcelSchemaService(Config()).GetProducts(new ImportContext { FilePath = file });
+
+            Assert.Equal(new[] { "1001", "" }, products.Select(p => p.code));
+            Assert.Equal(new[] { "0.125", "" }, products.Select(p => p.sellPrice));
+        }
+
+        [Fact]
         public void GetProductsWithoutAFileOrOfAnUnknownTypeThrows()
         {
             ExcelSchemaService service = new ExcelSchemaService(Config());
