@@ -140,9 +140,9 @@ namespace SyvoVio.Schema.Excel
             {
                 // The rate scales the cell's price, e.g. price "12.5" with rate "0.01" gives
                 // "0.125"; an empty price cell is passed through, a non-numeric one throws.
-                if (!string.IsNullOrEmpty(schema.sellPriceRate) && !string.IsNullOrEmpty(row[Convert.ToInt32(schema.sellPriceCol)].ToString()))
+                string price = row[Convert.ToInt32(schema.sellPriceCol)].ToString();
+                if (!string.IsNullOrEmpty(schema.sellPriceRate) && !string.IsNullOrEmpty(price))
                 {
-                    string price = row[Convert.ToInt32(schema.sellPriceCol)].ToString();
                     string rate = schema.sellPriceRate;
                     storeProduct.sellPrice = (Convert.ToDecimal(price) * Convert.ToDecimal(rate)).ToString();
                 }
