@@ -20,19 +20,19 @@ namespace SyvoVio.Schema.Excel
         List<FileSystemWatcher> watchers = new List<FileSystemWatcher>();
         private Dictionary<string, string> fileSigns = new Dictionary<string, string>();
 
-        public ExcelSchemaFileWatcher(SysConfig schemaConfig, FileSystemEventHandler handler)
+        public ExcelSchemaFileWatcher(SysConfig sysConfig, FileSystemEventHandler handler)
         {
-            this._sysConfig = schemaConfig;
+            this._sysConfig = sysConfig;
             this._handler = handler;
 
-            InitFileWater();
+            InitFileWatcher();
         }
 
         /// <summary>
         /// Skips blank entries and files missing at startup with a warning; a file created later
         /// under such a path is never watched.
         /// </summary>
-        private void InitFileWater()
+        private void InitFileWatcher()
         {
             ExcelSchema excelSchema = _sysConfig.excelSchema;
             if (excelSchema.watchFiles == null || excelSchema.watchFiles.Length == 0)
