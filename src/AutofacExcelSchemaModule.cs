@@ -7,13 +7,13 @@ namespace SyvoVio.Schema.Excel
     {
         protected override void Load(ContainerBuilder builder)
         {
-            Assembly web = Assembly.GetExecutingAssembly();
+            Assembly assembly = Assembly.GetExecutingAssembly();
             // Registered explicitly as itself so it resolves by concrete type; the scan below adds
             // its interfaces, and PreserveExistingDefaults keeps earlier registrations as the
             // default.
             builder.RegisterType<ExcelSchemaService>().AsSelf().SingleInstance();
             builder
-                .RegisterAssemblyTypes(web)
+                .RegisterAssemblyTypes(assembly)
                 .Where(t => t.Name.EndsWith("Service"))
                 .AsImplementedInterfaces()
                 .PreserveExistingDefaults()
