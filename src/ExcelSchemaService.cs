@@ -94,20 +94,20 @@ namespace SyvoVio.Schema.Excel
         private IExcelDataReader getDataReader(FileStream streamData)
         {
             //获取数据流
-            string FileName = streamData.Name.Substring(streamData.Name.LastIndexOf(".") + 1).ToLower();
-            if (FileName.Equals("xlsx"))
+            string extension = streamData.Name.Substring(streamData.Name.LastIndexOf(".") + 1).ToLower();
+            if (extension.Equals("xlsx"))
             {
                 return ExcelReaderFactory.CreateOpenXmlReader(streamData);
             }
-            else if (FileName.Equals("xls"))
+            else if (extension.Equals("xls"))
             {
                 return ExcelReaderFactory.CreateBinaryReader(streamData);
             }
-            else if (FileName.Equals("csv"))
+            else if (extension.Equals("csv"))
             {
                 return ExcelReaderFactory.CreateCsvReader(streamData);
             }
-            throw new Exception("不支持的文件类型: " + FileName);
+            throw new Exception("不支持的文件类型: " + extension);
         }
 
         /// <summary>
