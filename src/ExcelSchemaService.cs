@@ -55,17 +55,13 @@ namespace SyvoVio.Schema.Excel
             }
 
             List<StoreProductDTO> list = new List<StoreProductDTO>();
-            using (FileStream streamData = System.IO.File.Open(context.FilePath, FileMode.Open, FileAccess.Read))
+            using (FileStream streamData = File.Open(context.FilePath, FileMode.Open, FileAccess.Read))
             {
                 using (IExcelDataReader excelReaderData = getDataReader(streamData))
                 {
                     // Only the first table is read; other sheets are ignored.
                     DataTable dtData = excelReaderData.AsDataSet().Tables[0];
 
-                    //行数
-                    int rowsData = dtData.Rows.Count;
-                    //列数
-                    int colsData = dtData.Columns.Count;
                     log.Info("正在上传文件" + context.FilePath + "的表格0中的数据....");
 
                     // Starts at 1 to skip the header row, since AsDataSet is called without
@@ -143,13 +139,12 @@ namespace SyvoVio.Schema.Excel
                 string price = row[Convert.ToInt32(schema.sellPriceCol)].ToString();
                 if (!string.IsNullOrEmpty(schema.sellPriceRate) && !string.IsNullOrEmpty(price))
                 {
-                    string rate = schema.sellPriceRate;
-                    storeProduct.sellPrice = (Convert.ToDecimal(price) * Convert.ToDecimal(rate)).ToString();
+                    storeProduct.sellPrice = (Convert.ToDecimal(price) * Convert.ToDecimal(schema.sellPriceRate)).ToString();
                 }
                 else
                 {
                     // Without a rate or a price the cell text is passed through unchecked.
-                    storeProduct.sellPrice = row[Convert.ToInt32(schema.sellPriceCol)].ToString();
+                    storeProduct.sellPrice = price;
                 }
             }
             if (!string.IsNullOrEmpty(schema.saleUnitCol))
